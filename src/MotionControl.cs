@@ -712,7 +712,7 @@ namespace Emotion
                 double[] d = new double[10];
                 for (int i = 0; i < ListAxis.Count; i++)
                 {
-                    var acp = cardItem.GetCurrentActPos(0, (ushort)ListAxis[i]);
+                    double acp = cardItem.GetCurrentActPos(0, (ushort)ListAxis[i]);
                     acp = acp / MM2Pluse[ListAxis[i]];
                     // The encoder position is converted with MM2Pluse before comparing. Example:
                     // 10020 pulses / 1000 = 10.020, against a target of 10.000 gives 0.020.

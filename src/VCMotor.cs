@@ -345,7 +345,7 @@ namespace Emotion
         /// <summary>
         /// Polls every 1 ms with no timeout. It blocks forever if the sensor code never matches.
         /// </summary>
-        public void OnWaitArrive(ZPOS zPos)
+        public bool OnWaitArrive(ZPOS zPos)
         {
             while (true)
             {
@@ -355,6 +355,7 @@ namespace Emotion
                     break;
                 }
             }
+            return true;
         }
 
         /// <summary>
