@@ -322,9 +322,6 @@ namespace Emotion
             string sax = Axis.右组装X.ToString();
             int iax = AxisNames.ToList().IndexOf(sax);
 
-            // This runs before the card is initialised. With the default delayTm of 0 it does not
-            // wait.
-            SingAxisArrive(0, 100, "aaaa");            
             // The card reports success as 0. Everything below, including both background threads,
             // is skipped on failure.
             SystemInit = cardItem.InitCard("0") == 0;
@@ -334,8 +331,8 @@ namespace Emotion
                 SevONAll();
                 // Index 0 is the left station VCM on COM1 and index 1 the right on COM2, both at
                 // 9600 baud. The sta argument of RunZ2SavePosition indexes this same array.
-                VcmMotor[0].Init(_instance, "COM1", 9600, 0);
-                VcmMotor[1].Init(_instance, "COM2", 9600, 1);
+                VcmMotor[0].Init(this, "COM1", 9600, 0);
+                VcmMotor[1].Init(this, "COM2", 9600, 1);
                 // A failed VCM init write only notifies the operator. InitCard still returns true
                 // and the loops still start.
                 if (!VcmMotor[0].WriteVcmInitData())
@@ -406,6 +403,7 @@ namespace Emotion
         /// <returns></returns>
         public bool GoHome()
         {
+            SystemHomeComplete = cardItem.Go_Home();
             return SystemHomeComplete;
         }
 
@@ -596,7 +594,7 @@ namespace Emotion
         /// <returns></returns>
         public int Z_Arrive(double pos = 0)
         {
-            return 0;
+            return Math.Abs(VcmMotor[Sta].actPos - pos) <= 0.1 ? 0 : 1;
         }
 
         /// <summary>
@@ -769,14 +767,7 @@ namespace Emotion
         /// <returns></returns>
         public bool IsSingAxisArrive(int axis, double pos, double deviation, double delaytm, string posName)
         {
-            // Always returns false. The arrival check result is not used.
-            bool result = true;
-            if (cardItem.SingleAxisArrive(0, (ushort)axis))
-            {
-
-            }
-
-            return false;
+            return SingAxisArrive(axis, pos, posName, deviation, (int)delaytm) == 0;
         }
 
         /// <summary>
@@ -880,9 +871,8 @@ namespace Emotion
                 return;
             }
             if (cl != null) cl.Enabled = false;
-            // Raises the left station Z (0) before any move, whatever Sta is. If that fails, no
-            // axis moves.
-            if (RunZ2SavePosition(0))
+            // Raises the moving station's Z (Sta) before any move. If that fails, no axis moves.
+            if (RunZ2SavePosition(Sta))
             {
                 for (int i = 0; i < pos.TgpointArr.Length; i++)
                 {
@@ -920,13 +910,9 @@ namespace Emotion
         public void MovePoint(int sta, MCPoint pos)
         {
             //安全退出
-            if (RunZ2SavePosition(0))
+            if (RunZ2SavePosition(sta))
             {
-                for (int i = 0; i < pos.TgpointArr.Length; i++)
-                {
-                    //取点位的轴号
-                    int axis = GetAxis(sta == 0, pos.TgpointArr[i].轴号);
-                }
+                RunXYR(sta, pos);
             }
         }
         //运行--到高度-位置
