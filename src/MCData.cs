@@ -287,7 +287,30 @@ namespace Emotion
 
         public MCStorageData(string addr, string name, string type, string value)
         {
-
+            if (type == Type1)
+            {
+                Address1 = addr;
+                Name1 = name;
+                BoolVal = System.Convert.ToBoolean(value);
+            }
+            else if (type == Type2)
+            {
+                Address2 = addr;
+                Name2 = name;
+                IntVal = System.Convert.ToInt32(value);
+            }
+            else if (type == Type3)
+            {
+                Address3 = addr;
+                Name3 = name;
+                DoubleVal = System.Convert.ToDouble(value);
+            }
+            else if (type == Type4)
+            {
+                Address4 = addr;
+                Name4 = name;
+                TimerVal = System.Convert.ToInt32(value);
+            }
         }
     }
 
@@ -774,12 +797,11 @@ namespace Emotion
         }
         public tagStationParams(int 料盘个数, int 镜片行, int 镜片列)
         {      
+            LensOptic.I_盘个数 = 料盘个数;
+            LensOptic.I_行数 = 镜片行;
+            LensOptic.I_列数 = 镜片列;
         }
 
-        /// <summary>
-        /// Field initializers set the tray counts, and the three-argument constructor adds nothing
-        /// to them.
-        /// </summary>
         public tagTrayUnit LensClone = new tagTrayUnit(2); //镜头盘使用和镜片计算保持一致，镜片模式默认2盘
         public tagTrayUnit LensOptic = new tagTrayUnit(3); //镜片盘使用和镜片计算保持一致，默认3盘
 

@@ -34,7 +34,10 @@ namespace Emotion
         }
 
         [System.Xml.Serialization.XmlIgnore]
-        public int Count { get; }
+        public int Count
+        {
+            get { return Positions.Count; }
+        }
     }
 
 
