@@ -45,8 +45,6 @@ namespace Emotion
 
         public static short dmc_board_close()
         {
-            for (ushort i = 0; i < AxisCount; i++)
-                jogging[i] = false;
             return 0;
         }
 

@@ -59,6 +59,11 @@ namespace Emotion.Tests
             Assert.Equal(30000, speed);
             card.OnStop(0, Axis.镜筒Y);
             Assert.True(card.SingleAxisArrive(0, 3));
+            card.OnWaitAxisStoping(0, Axis.左组装X, Axis.镜筒Y);
+
+            card.OnMove(0, Axis.右R, 2, 20, 0, 0, RUNMODE.LinkAge);
+            card.CloseCard();
+            Assert.True(card.SingleAxisArrive(0, 9));
         }
 
         [Fact]
@@ -125,6 +130,7 @@ namespace Emotion.Tests
             Assert.False(moving[2]);
             Assert.False(org[2]);
             Assert.True(org[3]);
+            Assert.Equal(1 << 4, card.GetStatus(0, Axis.镜筒Y, 1));
             Assert.Equal(new[] { true, false, true, false }, servo.Skip(2).Take(4).ToArray());
             Assert.Equal(10, servo.Length);
         }
