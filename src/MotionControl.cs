@@ -890,10 +890,10 @@ namespace Emotion
                     }
                 }
                 // All moves start first so the axes travel together, then each is waited on.
-                // Z-named entries are waited on too, through their fallback axis number.
+                // Z-named entries were never moved, so they are skipped here too.
                 for (int i = 0; i < pos.TgpointArr.Length; i++)
                 {
-                    if (pos.TgpointArr[i].轴号 != null && pos.TgpointArr[i].轴号.Length > 0)
+                    if (pos.TgpointArr[i].轴号 != null && pos.TgpointArr[i].轴号.Length > 0 && !pos.TgpointArr[i].轴号.Contains("Z"))
                     {
                         int axis = GetAxis(Sta == 0, pos.TgpointArr[i].轴号);
                         //等待XYZ轴到点

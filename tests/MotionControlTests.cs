@@ -156,7 +156,7 @@ namespace Emotion.Tests
             mc.SystemCurrentMode = SystemMode.Manul;
             mc.Sta = 1;
             MCFactory.Instance.ListStaParams[0] = null;
-            mc.RunXYRMaul(Point("组装X", 12.5, "镜片X", 3.25, "镜片Y", 4), null);
+            mc.RunXYRMaul(Point("组装X", 12.5, "镜片X", 3.25, "Z", 9, "镜片Y", 4), null);
             Assert.Equal(new[] { 12500, 3250, 4000 }, new[] { Pulses(1), Pulses(6), Pulses(7) });
             Assert.Equal(0, Pulses(0));
         }
