@@ -218,10 +218,12 @@ namespace Emotion
         /// Runs on a pool thread and returns at once. Status turns true once TimerVal milliseconds
         /// have passed. The TickCount subtraction still gives the right elapsed time when the
         /// counter wraps past int.MaxValue. Calling Start again before the first run ends starts a
-        /// second waiter, and either one can set Status.
+        /// second waiter, and either one can set Status. Status is cleared on the calling thread
+        /// first, as MCTimer does, so a read straight after Start never sees the last run's true.
         /// </summary>
         public void Start()
         {
+             Status = false;
              Task.Run(()=>
             {
                 Status = false;

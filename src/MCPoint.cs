@@ -109,12 +109,12 @@ namespace Emotion
         }
 
         /// <summary>
-        /// Uses the given list itself as the store, so the current points are dropped and later
-        /// changes to that list show up here.
+        /// Appends the given points after the current ones. Later changes to that list do not
+        /// show up here.
         /// </summary>
         public void AddRange(List<MPoint> points)
         {
-            listPoints = points;
+            listPoints.AddRange(points);
         }
 
         public void Clear()

@@ -731,7 +731,6 @@ namespace Emotion
                                 if (d[i] <= arriveError)
                                 {
                                     //位置适配
-                                    ret = 0;
                                     break;
                                 }
                                 var ticks = GetTickCount() - tick;

@@ -34,8 +34,8 @@ namespace Emotion
             bool ret = false;
             try
             {
-                // An open port is closed and replaced by a new SerialPort, so the Receive handler
-                // added below is bound only once per instance.
+                // An open port is closed and replaced by a new SerialPort. A closed one is opened
+                // again as it is, so Receive is taken off before it is added: it stays bound once.
                 if (_com.IsOpen)
                 {
                     _com.Close();
@@ -49,6 +49,7 @@ namespace Emotion
                 _com.Parity = Parity.None;
                 // DataReceived fires on a thread-pool thread, so SerialPortEvent handlers do not
                 // run on the UI thread.
+                _com.DataReceived -= new SerialDataReceivedEventHandler(Receive);
                 _com.DataReceived += new SerialDataReceivedEventHandler(Receive);
                 _com.Open();
 

@@ -23,6 +23,7 @@ namespace Emotion
         public double actPos { get; set; }
         int sta = 0;
         bool bRead = true;
+        string recePart = "";
         /// <summary>
         /// Opens the port during Init. IsConnect reflects only whether the open succeeded, and
         /// received lines are handled in ReceEvent.
@@ -40,6 +41,9 @@ namespace Emotion
 
         public void ReceEvent(string msg)
         {
+            // A reply that the link cut in two is put back together from the piece kept below.
+            msg = recePart + msg;
+            recePart = "";
             if (msg != null && msg.Length > 0)
             {
                 //处理以获取的数据
@@ -50,12 +54,17 @@ namespace Emotion
                 else
                 {
                     string str = msg.Substring(0, 1);
+                    if ("VvRr".Contains(str) && msg.IndexOf('\r') < 0)
+                    {
+                        recePart = msg;
+                        return;
+                    }
                     if (str.Contains("V") || str.Contains("v"))
                     {
                         //获取位置信息mm
                         int iend = msg.IndexOf('\r');
-                        // Assumes the reply has a two-character prefix and ends in '\r'. Without a
-                        // '\r', IndexOf returns -1 and Substring throws.
+                        // Assumes the reply has a two-character prefix. It ends in '\r', as a reply
+                        // without one waits above for the rest.
                         string strpos = msg.Substring(2, iend - 2);
                         actPos = Math.Round(Convert.ToDouble(strpos));
                         // The controller reports micrometres. The value is rounded to a whole
@@ -71,9 +80,9 @@ namespace Emotion
                         var ss = Math.Round(Convert.ToDouble(strpos));
                         tagAxisZParam vcParam = MCFactory.Instance.ListStaParams[sta].ZParams;
                         // Confirms the write by comparing a read-back value against 待机位 in
-                        // micrometres. For example, 12.5 mm gives 12500. It only matches if the
-                        // register holds the rounded standby value.
-                        if (ss == vcParam.待机位 * 1000)
+                        // micrometres, cut to a whole number as WriteVcmInitData writes it. For
+                        // example, 12.5 mm gives 12500.
+                        if (ss == (int)(vcParam.待机位 * 1000))
                         {
                             string strName = sta == 0 ? "左" : "右";
                             Yoga.Common.Util.Notify(strName + "音圈数据写入成功", false);
@@ -112,7 +121,7 @@ namespace Emotion
                 for (int i = 4; i <= 25; i++)
                 {
                     //获取内存值
-                    string str = string.Format("g r0x{0}\n", i);
+                    string str = string.Format("g r0x{0:x}\n", i);
                     SerialCom.Wirte(str);
                     Thread.Sleep(20);
                 }

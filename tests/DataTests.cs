@@ -67,6 +67,12 @@ namespace Emotion.Tests
             Assert.Same(point, points["待机"]);
             Assert.Null(points[2]);
             Assert.Null(points["放料"]);
+            var more = new List<MPoint> { new MPoint { Name = "放料" } };
+            points.AddRange(more);
+            more.Clear();
+            Assert.Equal(3, points.Count);
+            Assert.Same(point, points["待机"]);
+            Assert.NotNull(points["放料"]);
             Assert.Equal(2.5, point["Y"]);
             Assert.Equal(1.5, point[0]);
             Assert.Equal(-1, point["Z"]);
@@ -86,6 +92,12 @@ namespace Emotion.Tests
             Thread.Sleep(250);
             Assert.True(timer.Status);
             Assert.True(storage.Status);
+            for (int i = 0; i < 3; i++)
+            {
+                storage.Status = true;
+                storage.Start();
+                Assert.False(storage.Status);
+            }
             timer.Reset();
             storage.Reset();
             Assert.False(timer.Status || storage.Status);

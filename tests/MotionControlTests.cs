@@ -186,6 +186,10 @@ namespace Emotion.Tests
 
             Task.Run(() => { Thread.Sleep(20); mc.cardItem.SetPos(0, 4, 3000, 3000); });
             Assert.Equal(0, mc.SingAxisArrive(4, 3, "P", 0.1, 2000));
+            mc.cardItem.SetPos(0, 0, 2000, 2500);
+            mc.cardItem.SetPos(0, 4, 3000, 3500);
+            Task.Run(() => { Thread.Sleep(300); mc.cardItem.SetPos(0, 4, 3000, 3000); });
+            Assert.Equal(1, mc.PointArrive(0, p, 0.1, 200));
 
             mc.RunSingleAxis(0, 0, 10, RUNMODE.LinkAge);
             Assert.Equal(-1, mc.PointArrive(0, p));

@@ -30,6 +30,14 @@ namespace Emotion.Tests
             Assert.False(Left.IsWriteDataOK);
             Left.ReceEvent("r 10000\r");
             Assert.True(Left.IsWriteDataOK);
+
+            Left.ReceEvent("v 13");
+            Left.ReceEvent("000\r");
+            Assert.Equal(13.0, Left.actPos);
+            MCFactory.Instance.ListStaParams[0].ZParams.待机位 = 1.005;
+            Left.IsWriteDataOK = false;
+            Left.ReceEvent("r 1004\r");
+            Assert.True(Left.IsWriteDataOK);
         }
 
         [Fact]
