@@ -319,8 +319,6 @@ namespace Emotion
             {
                 AxisNames[ax++] = item.ToString();
             }
-            string sax = Axis.右组装X.ToString();
-            int iax = AxisNames.ToList().IndexOf(sax);
 
             // The card reports success as 0. Everything below, including both background threads,
             // is skipped on failure.
@@ -413,7 +411,7 @@ namespace Emotion
             // Fire-and-forget: the caller is not blocked and gets no result. The alarm is raised
             // only if the input stays off for the whole waitTime ms. Environment.TickCount
             // subtraction stays correct across its wraparound.
-            Task t = Task.Run(() =>
+            Task.Run(() =>
             {
                 int tm = Environment.TickCount;
                 while (Environment.TickCount - tm < waitTime)
@@ -550,7 +548,7 @@ namespace Emotion
                 Util.Notify(stastr + "Z轴运行到待机位");
                 // The arrival result is discarded. Once the wait returns, the method reports true
                 // whatever happened.
-                var bvcmok = VcmMotor[sta].OnWaitArrive(ZPOS.待机位);
+                VcmMotor[sta].OnWaitArrive(ZPOS.待机位);
             }
             else
             {
@@ -789,7 +787,7 @@ namespace Emotion
                 //到位 再检验位置 如果位置有问题
                 double d = 0;
 
-                var acp = GetAxisActpos((ushort)axis);
+                var acp = GetAxisActpos(axis);
                 d = Math.Abs(acp - pos);
                 // This uses >= while the retry loop below uses <=, so a deviation exactly equal to
                 // arriveError fails the first check and passes on the first retry.
@@ -801,7 +799,7 @@ namespace Emotion
                         var tick = GetTickCount();
                         while (true)
                         {
-                            acp = GetAxisActpos((ushort)axis);
+                            acp = GetAxisActpos(axis);
                             d = Math.Abs(acp - pos);
                             if (d <= arriveError)
                             {
@@ -927,13 +925,12 @@ namespace Emotion
                     {
                         //取点位的轴号
                         int axis = GetAxis(sta == 0, pos.TgpointArr[i].轴号);
-                        RUNMODE mxode = RUNMODE.Sym_Absolute;
                         // A positive velRatio overrides each point's own 速率 for every axis. Zero
                         // or less uses the per-point rate.
                         if (velRatio > 0)
-                            cardItem.OnMove(0, (Axis)axis, incR, incV * velRatio, 0, pos.TgpointArr[i].位置, mxode);
+                            cardItem.OnMove(0, (Axis)axis, incR, incV * velRatio, 0, pos.TgpointArr[i].位置, RUNMODE.Sym_Absolute);
                         else
-                            cardItem.OnMove(0, (Axis)axis, incR, incV * pos.TgpointArr[i].速率, 0, pos.TgpointArr[i].位置, mxode);
+                            cardItem.OnMove(0, (Axis)axis, incR, incV * pos.TgpointArr[i].速率, 0, pos.TgpointArr[i].位置, RUNMODE.Sym_Absolute);
                     }
                 }
             }
