@@ -181,12 +181,12 @@ namespace Emotion
         /// here.
         /// </summary>
         public Dictionary<int, List<MCPoint>> dicCcData = new Dictionary<int, List<MCPoint>>();
-        private object o = new object();
+        private object ccDataLock = new object();
         public void OnSetPos(int ccdIndex, MCPoint pos)
         { 
             // The lock makes the ContainsKey check and Add one step. Two threads reporting a new
             // camera index at once cannot both call Add, which would throw on the duplicate key.
-            lock (o)
+            lock (ccDataLock)
             {
                 if (!dicCcData.ContainsKey(ccdIndex))
                 { 

@@ -223,7 +223,7 @@ namespace Emotion
         /// </summary>
         public void Start()
         {
-             Status = false;
+            Status = false;
              Task.Run(()=>
             {
                 Status = false;
@@ -446,7 +446,7 @@ namespace Emotion
         {
             get
             {
-               return this.listPostion[index];
+               return this.listPosition[index];
             }
         }
 
@@ -455,7 +455,7 @@ namespace Emotion
             get
             {
                // Matches on 名称, not on 点位.
-               MCPoint point = this.listPostion.ToList().Find(x => x.名称 == name);
+               MCPoint point = this.listPosition.ToList().Find(x => x.名称 == name);
                if (point == null)
                {
                         string Message = string.Format("不存在[点位]{0},请重新配置", name);                       
@@ -471,20 +471,20 @@ namespace Emotion
         {
             get
             {
-                if (listPostion == null)
-                    listPostion = new BindingList<MCPoint>();
-                return listPostion.Count;
+                if (listPosition == null)
+                    listPosition = new BindingList<MCPoint>();
+                return listPosition.Count;
             }
         }
 
         public BindingList<MCPoint> ListPosition
         {
-            get { if (this.listPostion == null) { this.listPostion = new BindingList<MCPoint>(); } return listPostion; }
-            set { listPostion = value; }
+            get { if (this.listPosition == null) { this.listPosition = new BindingList<MCPoint>(); } return listPosition; }
+            set { listPosition = value; }
         }
 
 
-        private BindingList<MCPoint> listPostion;
+        private BindingList<MCPoint> listPosition;
     }
 
     // 报警信号
@@ -857,11 +857,11 @@ namespace Emotion
     {
         public List<tagSysPressure> ListMcPressures
         {
-            get { if (this.listtMcPressures == null) { this.listtMcPressures = new List<tagSysPressure>(); } return listtMcPressures; }
-            set { listtMcPressures = value; }
+            get { if (this.listMcPressures == null) { this.listMcPressures = new List<tagSysPressure>(); } return listMcPressures; }
+            set { listMcPressures = value; }
         }
 
-        private List<tagSysPressure> listtMcPressures;
+        private List<tagSysPressure> listMcPressures;
     }
 
     

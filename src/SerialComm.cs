@@ -118,9 +118,9 @@ namespace Emotion
         /// <summary>
         /// 接收返回值data 进入缓存buffer,在通过接口函数传递出去
         /// </summary>
-        /// <param name="snder"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Receive(object snder, SerialDataReceivedEventArgs e)
+        private void Receive(object sender, SerialDataReceivedEventArgs e)
         {
             try
             {

@@ -77,12 +77,12 @@ namespace Emotion
                         //获取位置信息mm
                         int iend = msg.IndexOf('\r');
                         string strpos = msg.Substring(2, iend - 2);
-                        var ss = Math.Round(Convert.ToDouble(strpos));
+                        var readVal = Math.Round(Convert.ToDouble(strpos));
                         tagAxisZParam vcParam = MCFactory.Instance.ListStaParams[sta].ZParams;
                         // Confirms the write by comparing a read-back value against 待机位 in
                         // micrometres, cut to a whole number as WriteVcmInitData writes it. For
                         // example, 12.5 mm gives 12500.
-                        if (ss == (int)(vcParam.待机位 * 1000))
+                        if (readVal == (int)(vcParam.待机位 * 1000))
                         {
                             string strName = sta == 0 ? "左" : "右";
                             Yoga.Common.Util.Notify(strName + "音圈数据写入成功", false);
@@ -141,7 +141,7 @@ namespace Emotion
                 // the success path.
                 bRead = false;
                 tagAxisZParam Param = MCFactory.Instance.ListStaParams[sta].ZParams;
-                var ss = new int[]
+                var vals = new int[]
                 {
                     (int)(Param.待机位*1000),
                     (int)(Param.取料位1*1000),
@@ -174,10 +174,10 @@ namespace Emotion
                 // Array index i goes to register r(i+4), so the 22 values fill r4..r25. This is
                 // the same range ReadVcmDatas queries, and the array order must match the register
                 // map.
-                for (int i = 0; i < ss.Length; i++)
+                for (int i = 0; i < vals.Length; i++)
                 {
                     string str = string.Format("r{0}", i + 4);
-                    WriteVcm(str, ss[i]);
+                    WriteVcm(str, vals[i]);
                     Thread.Sleep(20);
                 }
 
