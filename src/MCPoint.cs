@@ -100,11 +100,6 @@ namespace Emotion
 
         public void Add(MPoint point)
         {
-            var e = GetEnumerator();
-            while (e.MoveNext())
-            {
-                e.MoveNext();
-            }
             listPoints.Add(point);
         }
 
